@@ -15,7 +15,7 @@ namespace Api.Context {
 
         /// <summary>
         /// A single logger instance serves all methods; every catch below writes to it with level 3
-        /// and then carries on with a default result.
+        /// and then passes the error on to the caller.
         /// </summary>
         public Log log = new Log ();
 
@@ -43,8 +43,8 @@ namespace Api.Context {
                     cmd.Parameters["@p_calificador"].Direction = System.Data.ParameterDirection.Input;
 
                     // Convert.ToDateTime parses using the server's current culture; a string in
-                    // another day/month order is misread or throws, and the throw is caught below,
-                    // so nothing is saved.
+                    // another day/month order is misread or throws, and the throw is logged below
+                    // and passed on, so nothing is saved and the caller is told.
                     cmd.Parameters.AddWithValue ("@p_fecha_calificacion", Convert.ToDateTime (calificacion.FechaCalificacion));
                     cmd.Parameters["@p_fecha_calificacion"].Direction = System.Data.ParameterDirection.Input;
 
@@ -58,6 +58,7 @@ namespace Api.Context {
 
                 } catch (Exception ex) {
                     log.RegistraLog ("CalificacionContext-ActualizaCalificacion, Error: " + ex.Message, 3);
+                    throw;
                 }
             }
         }
@@ -68,10 +69,11 @@ namespace Api.Context {
                 try {
                     conn.Open ();
                     cmd.Connection = conn;
+                    cmd.Transaction = conn.BeginTransaction ();
                     cmd.CommandText = "sp_inserta_preguntas";
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
 
-                    // One open connection and one command serve every answer; clearing the
+                    // One open connection, transaction and command serve every answer; clearing the
                     // parameters each pass keeps AddWithValue from failing on a name already added
                     // by the previous answer.
                     foreach (Pregunta pregunta in preguntas) {
@@ -88,8 +90,12 @@ namespace Api.Context {
 
                         cmd.ExecuteNonQuery ();
                     }
+                    // Nothing is kept unless every answer went in: closing the connection without
+                    // this commit rolls the list back.
+                    cmd.Transaction.Commit ();
                 } catch (Exception ex) {
                     log.RegistraLog ("CalificacionContext-InsertaPreguntas, Error: " + ex.Message, 3);
+                    throw;
                 }
             }
         }
@@ -121,14 +127,15 @@ namespace Api.Context {
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("CalificacionContext-ObtieneRespuestas, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return lstPreguntas;
             }
         }
 
         /// <summary>
-        /// Returns every reviewer the procedure lists; on an error the list returned may be partial
-        /// or empty.
+        /// Returns every reviewer the procedure lists; an error is passed on to the caller rather
+        /// than a partial or empty list.
         /// </summary>
         public List<Calificadores> ObtieneCalificadores () {
             List<Calificadores> lstCalificadores = new List<Calificadores> ();
@@ -150,6 +157,7 @@ namespace Api.Context {
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("CalificacionContext-ObtieneCalificadores, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return lstCalificadores;
             }
@@ -185,14 +193,14 @@ namespace Api.Context {
                             promedios.Monitoreos = Int32.Parse(result["monitoreos"].ToString ());
                             // Parsed as an integer, so "promedio" must come back from the
                             // procedure as a whole number; a decimal text such as "87.5" throws
-                            // here, is logged, and the caller gets whatever fields were already
-                            // set.
+                            // here, is logged, and is passed on to the caller.
                             promedios.Promedio = Int32.Parse (result["promedio"].ToString ());
                             promedios.MonitoreosAuditor = Int32.Parse (result["monitoreos_auditor"].ToString ());
                         }
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("CalificacionContext-ObtienePromedios, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return promedios;
             }
@@ -228,6 +236,7 @@ namespace Api.Context {
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("CalificacionContext-ObtienePreguntasPromedios, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return lstPreguntas;
             }
@@ -266,6 +275,7 @@ namespace Api.Context {
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("CalificacionContext-ObtieneCapturistasPromedio, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return lstCapturistasPromedio;
             }

@@ -7,7 +7,7 @@ using MySql.Data.MySqlClient;
 namespace Api.Context {
     /// <summary>
     /// Each call opens its own connection from ConnectionString and disposes it at the end of its
-    /// using block; every catch logs with level 3 and carries on with a default result.
+    /// using block; every catch logs with level 3 and passes the error on to the caller.
     /// </summary>
     public class CapturaContext {
         public string ConnectionString { get; set; }
@@ -45,6 +45,7 @@ namespace Api.Context {
                 try {
                     conn.Open ();
                     cmd.Connection = conn;
+                    cmd.Transaction = conn.BeginTransaction ();
                     cmd.CommandText = "sp_inserta_captura";
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
 
@@ -65,8 +66,12 @@ namespace Api.Context {
 
                         cmd.ExecuteNonQuery ();
                     }
+                    // Nothing is kept unless every capture went in: closing the connection without
+                    // this commit rolls the list back.
+                    cmd.Transaction.Commit ();
                 } catch (Exception ex) {
                     log.RegistraLog ("CapturaContext-InsertaCapturas, Error: " + ex.Message, 3);
+                    throw;
                 }
             }
         }
@@ -97,6 +102,7 @@ namespace Api.Context {
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("CapturaContext-ObtieneCapturasCapturistas, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return lstCapturas;
             }
@@ -125,6 +131,7 @@ namespace Api.Context {
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("CapturaContext-ObtieneCapturas, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return lstCapturas;
             }
@@ -158,6 +165,7 @@ namespace Api.Context {
 
                 } catch (Exception ex) {
                     log.RegistraLog ("CapturaContext-ActualizaCaptura, Error: " + ex.Message, 3);
+                    throw;
                 }
             }
         }
@@ -181,6 +189,7 @@ namespace Api.Context {
 
                 } catch (Exception ex) {
                     log.RegistraLog ("CapturaContext-ActualizaRolCaptura, Error: " + ex.Message, 3);
+                    throw;
                 }
             }
         }

@@ -7,7 +7,7 @@ using MySql.Data.MySqlClient;
 namespace Api.Context {
     /// <summary>
     /// Each call opens its own connection from ConnectionString and disposes it at the end of its
-    /// using block; every catch logs with level 3 and carries on with a default result.
+    /// using block; every catch logs with level 3 and passes the error on to the caller.
     /// </summary>
     public class EstatusContext {
         public string ConnectionString { get; set; }
@@ -42,6 +42,7 @@ namespace Api.Context {
                     }
                 } catch (Exception ex) {
                     log.RegistraLog ("EstatusContext-ObtieneEstatus, Error: " + ex.Message, 3);
+                    throw;
                 }
                 return lstEstatus;
             }

@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -44,7 +45,7 @@ namespace Api.Tests
             }
         }
 
-        private async Task<HttpResponseMessage> Envia(string ruta, object cuerpo, string rol)
+        private async Task<HttpResponseMessage> Envia(string ruta, object cuerpo, string rol, HttpClient cliente = null)
         {
             HttpRequestMessage peticion = new HttpRequestMessage(HttpMethod.Post, "api/" + ruta)
             {
@@ -54,7 +55,7 @@ namespace Api.Tests
             {
                 peticion.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token(rol));
             }
-            return await client.SendAsync(peticion);
+            return await (cliente ?? client).SendAsync(peticion);
         }
 
         private async Task<JToken> Pide(string ruta, object cuerpo = null)
@@ -106,6 +107,37 @@ namespace Api.Tests
         }
 
         [Fact]
+        public async Task SinBaseDeDatosCadaRutaResponde500()
+        {
+            HttpClient sinBase = factory.WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:DefaultConnection", "Server=127.0.0.1;Port=1;Database=calidad;Uid=calidad;Pwd=calidad;SslMode=Disabled")).CreateClient();
+            var rango = new { FechaInicio = Inicio, FechaFin = Fin, Capturista = 1 };
+            var captura = new { IdCaptura = 1, IdUsuario = 1, FechaCaptura = Inicio, IdEstatus = 1, Rol = "Auditor" };
+            var pregunta = new { IdCaptura = 1, IdPreguntas = 1, Respuesta = true };
+            Dictionary<string, object> rutas = new Dictionary<string, object>
+            {
+                ["Calificacion/ActualizaCalificacion"] = new { IdCaptura = 1, Calificador = 7, FechaCalificacion = "2026-04-02 09:15:00", Calificacion = 80 },
+                ["Calificacion/InsertaPreguntas"] = new[] { pregunta },
+                ["Calificacion/ObtieneRespuestas"] = pregunta,
+                ["Calificacion/ObtieneCalificadores"] = null,
+                ["Calificacion/ObtienePromedios"] = rango,
+                ["Calificacion/ObtienePreguntasPromedios"] = rango,
+                ["Calificacion/ObtieneCapturistasPromedio"] = rango,
+                ["Captura/InsertaCapturas"] = new[] { captura },
+                ["Captura/ObtieneCapturas"] = rango,
+                ["Captura/ObtieneCapturasCapturistas"] = rango,
+                ["Captura/ActualizaCaptura"] = captura,
+                ["Captura/ActualizaRolCaptura"] = captura,
+                ["Estatus/ObtieneEstatus"] = null
+            };
+            foreach (KeyValuePair<string, object> ruta in rutas)
+            {
+                HttpResponseMessage respuesta = await Envia(ruta.Key, ruta.Value, "Admin", sinBase);
+                Assert.True(respuesta.StatusCode == HttpStatusCode.InternalServerError, ruta.Key + " answered " + respuesta.StatusCode);
+                Assert.True((bool)JObject.Parse(await respuesta.Content.ReadAsStringAsync())["Error"]);
+            }
+        }
+
+        [Fact]
         public async Task ObtieneEstatus_DaLosTresSembrados()
         {
             JToken estatus = await Pide("Estatus/ObtieneEstatus");
@@ -127,6 +159,12 @@ namespace Api.Tests
             Assert.Equal(new[] { Inicio + " 1", Fin + " 3" }, deA.Select(c => c["FechaCaptura"] + " " + c["IdEstatus"]));
             Assert.All(deA, c => Assert.Equal(a + " 0  0 ", c["IdUsuario"] + " " + c["Calificador"] + " " + c["FechaCalificacion"] + " " + c["Calificacion"] + " " + c["Observacion"]));
             Assert.Single(await CapturasDe(b, Inicio, Fin));
+
+            // The second capture has no date: the route answers 500 and keeps none of the list.
+            int c = Usuario("Capturista").Id;
+            HttpResponseMessage fallida = await Envia("Captura/InsertaCapturas", new object[] { new { IdUsuario = c, FechaCaptura = Inicio, IdEstatus = 1 }, new { IdUsuario = c, IdEstatus = 1 } }, "Admin");
+            Assert.Equal(HttpStatusCode.InternalServerError, fallida.StatusCode);
+            Assert.Empty(await CapturasDe(c));
         }
 
         [Fact]
@@ -163,13 +201,14 @@ namespace Api.Tests
         }
 
         [Fact]
-        public async Task ActualizaCalificacion_GuardaLaCalificacion_yConFechaInvalidaNoGuardaNada()
+        public async Task ActualizaCalificacion_GuardaLaCalificacion_yConFechaInvalidaResponde500SinGuardarNada()
         {
             int a = Usuario("Capturista").Id;
             JToken capturas = await Captura(a, "2026-03-10", "2026-03-11");
 
             await Califica(capturas[0], 88);
-            await Califica(capturas[1], 70, "no es una fecha");
+            HttpResponseMessage invalida = await Envia("Calificacion/ActualizaCalificacion", new { IdCaptura = (int)capturas[1]["IdCaptura"], Calificador = 7, FechaCalificacion = "no es una fecha", Calificacion = 70 }, "Admin");
+            Assert.Equal(HttpStatusCode.InternalServerError, invalida.StatusCode);
 
             JToken leidas = await CapturasDe(a);
             Assert.Equal("7 2026-04-02 09:15:00 88 revisada", leidas[0]["Calificador"] + " " + leidas[0]["FechaCalificacion"] + " " + leidas[0]["Calificacion"] + " " + leidas[0]["Observacion"]);
