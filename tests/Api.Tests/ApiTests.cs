@@ -94,9 +94,9 @@ namespace Api.Tests
             return await CapturasDe(usuario);
         }
 
-        private async Task Califica(JToken captura, int calificacion, string fecha = "2026-04-02 09:15:00")
+        private async Task Califica(JToken captura, int calificacion)
         {
-            Assert.True((bool)await Pide("Calificacion/ActualizaCalificacion", new { IdCaptura = (int)captura["IdCaptura"], Calificador = 7, FechaCalificacion = fecha, Calificacion = calificacion, Observacion = "revisada" }));
+            Assert.True((bool)await Pide("Calificacion/ActualizaCalificacion", new { IdCaptura = (int)captura["IdCaptura"], Calificador = 7, FechaCalificacion = "2026-04-02 09:15:00", Calificacion = calificacion, Observacion = "revisada" }));
         }
 
         [Fact]
@@ -109,7 +109,8 @@ namespace Api.Tests
         [Fact]
         public async Task SinBaseDeDatosCadaRutaResponde500()
         {
-            HttpClient sinBase = factory.WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:DefaultConnection", "Server=127.0.0.1;Port=1;Database=calidad;Uid=calidad;Pwd=calidad;SslMode=Disabled")).CreateClient();
+            MySqlConnectionStringBuilder puertoCerrado = new MySqlConnectionStringBuilder(factory.Services.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")) { Port = 1 };
+            HttpClient sinBase = factory.WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:DefaultConnection", puertoCerrado.ConnectionString)).CreateClient();
             var rango = new { FechaInicio = Inicio, FechaFin = Fin, Capturista = 1 };
             var captura = new { IdCaptura = 1, IdUsuario = 1, FechaCaptura = Inicio, IdEstatus = 1, Rol = "Auditor" };
             var pregunta = new { IdCaptura = 1, IdPreguntas = 1, Respuesta = true };
